@@ -21,7 +21,7 @@ namespace CheckForUpgrade.AppCode
         }
         public async Task<string> CheckForUpdatesAsync(bool GetBetaVersion, string appId, int versionInt, CancellationToken cancellation = default)
         {
-            var url = string.Format("https://console.example/Admin/GetUpdateVersion.aspx?accId={0}&softV={1}", appId, versionInt);
+            var url = string.Format(System.Configuration.ConfigurationManager.AppSettings["VersionServiceUrl"] + "?accId={0}&softV={1}", appId, versionInt);
             Reset();
             try
             {

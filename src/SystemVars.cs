@@ -10,7 +10,7 @@ namespace CheckForUpgrade.AppCode
         public bool IsXmlApi200 { get { return appID == "PT200XML"; } }
         public bool Initialise()
         {
-            var URL = "https://updates.example/download/A_ZalteNo/";
+            var URL = System.Configuration.ConfigurationManager.AppSettings["DownloadUrl"];
             var app = GetApplicationCode();
             var pathOverride = "";
             bool TESTING = false;
@@ -39,6 +39,7 @@ namespace CheckForUpgrade.AppCode
                     AppInstallFolder = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
                     if (pathOverride != "")
                         AppInstallFolder = pathOverride;
+                    currentVersion = XmlApiUpdate.WebVersionNumber(XmlApiUpdate.InstalledVersion(AppInstallFolder));
                     upgradeFileURL_FULL = URL + "FULL_POSTTRANXMLAPI" + version + "/XmlApiVersions.json";
                     upgradeFileURL_BETA = URL + "BETA_POSTTRANXMLAPI" + version + "/XmlApiVersions.json";
                     return true;

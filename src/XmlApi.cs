@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net.Http;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
@@ -12,6 +13,38 @@ namespace CheckForUpgrade.AppCode
         public string Version { get; set; }
         internal Version ParsedVersion { get { var version = System.Version.Parse(Version); return new Version(version.Major, version.Minor, Math.Max(0, version.Build), Math.Max(0, version.Revision)); } }
         internal string DisplayVersion { get { return ParsedVersion.ToString(ParsedVersion.Revision == 0 ? 3 : 4); } }
+    }
+
+    internal sealed class XmlApiCatalog
+    {
+        public string Package { get; set; }
+        public string Sha256 { get; set; }
+        public XmlApiBuild[] Builds { get; set; }
+
+        public void Validate(bool yearRequired)
+        {
+            if (string.IsNullOrWhiteSpace(Package)) throw new InvalidDataException("The version catalog names no package.");
+            if (Sha256 == null || !System.Text.RegularExpressions.Regex.IsMatch(Sha256, "^[0-9a-fA-F]{64}$")) throw new InvalidDataException("The version catalog's SHA-256 is not 64 hex digits.");
+            if (Builds == null || Builds.Length == 0) throw new InvalidDataException("The version catalog lists no builds.");
+            foreach (var build in Builds)
+            {
+                if (!System.Version.TryParse(build.Version, out _)) throw new InvalidDataException("The version catalog's version '" + build.Version + "' is not a version.");
+                if (yearRequired && string.IsNullOrWhiteSpace(build.Year)) throw new InvalidDataException("A build in the version catalog has no year.");
+            }
+        }
+
+        public static async Task<XmlApiCatalog> LoadAsync(Uri catalogUri)
+        {
+            using (var client = new HttpClient())
+            {
+                using (var response = await client.GetAsync(catalogUri))
+                {
+                    response.EnsureSuccessStatusCode();
+                    string json = await response.Content.ReadAsStringAsync();
+                    return new JavaScriptSerializer().Deserialize<XmlApiCatalog>(json);
+                }
+            }
+        }
     }
 
     internal static class XmlApiUpdate
