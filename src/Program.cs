@@ -1,0 +1,17 @@
+using System;
+using System.Windows.Forms;
+
+namespace CheckForUpgrade.AppCode
+{
+    static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+            if (!SinceLastBackup.RegistryHelper.DoWeNeedToDoBackup()) return;
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new MainForm());
+        }
+    }
+}
