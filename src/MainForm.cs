@@ -46,7 +46,7 @@ namespace CheckForUpgrade.AppCode
             buttonUpgrade.Enabled = serverVersions.canUpgrade;
             if (serverVersions.canUpgrade && globalVars.IsXmlApi)
                 await LoadXmlApiBuilds();
-            SinceLastBackup.RegistryHelper.SaveBackupDate();
+            SinceLastBackup.RegistryHelper.SaveUpdateCheckDate();
         }
         private async Task LoadXmlApiBuilds()
         {

@@ -8,7 +8,7 @@ namespace CheckForUpgrade.AppCode
         [STAThread]
         static void Main()
         {
-            if (!SinceLastBackup.RegistryHelper.DoWeNeedToDoBackup()) return;
+            if (!SinceLastBackup.RegistryHelper.DoWeNeedToCheckForUpdates()) return;
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new MainForm());

@@ -7,12 +7,12 @@ namespace CheckForUpgrade.AppCode
     {
         public static class RegistryHelper
         {
-            public static bool DoWeNeedToDoBackup()
+            public static bool DoWeNeedToCheckForUpdates()
             {
                 if (IsRegistryDateOlderThan(@"Software\ZalteNo\Settings", "LastUpdateCheck", 3)) return true;
                 else return false;
             }
-            public static void SaveBackupDate()
+            public static void SaveUpdateCheckDate()
             {
                 SaveRegistryDate(@"Software\ZalteNo\Settings", "LastUpdateCheck");
             }

@@ -113,19 +113,19 @@ namespace CheckForUpgrade.Tests
         }
 
         [Fact]
-        public void BackupDate_ChecksAgainOnlyAfterThreeDays()
+        public void UpdateCheckDate_ChecksAgainOnlyAfterThreeDays()
         {
-            Assert.True(SinceLastBackup.RegistryHelper.DoWeNeedToDoBackup());
-            SinceLastBackup.RegistryHelper.SaveBackupDate();
-            Assert.False(SinceLastBackup.RegistryHelper.DoWeNeedToDoBackup());
+            Assert.True(SinceLastBackup.RegistryHelper.DoWeNeedToCheckForUpdates());
+            SinceLastBackup.RegistryHelper.SaveUpdateCheckDate();
+            Assert.False(SinceLastBackup.RegistryHelper.DoWeNeedToCheckForUpdates());
         }
 
         [Fact]
-        public void BackupDate_ChecksAgainAfterThreeDays()
+        public void UpdateCheckDate_ChecksAgainAfterThreeDays()
         {
             using (var key = Registry.CurrentUser.CreateSubKey(@"Software\ZalteNo\Settings"))
                 key.SetValue("LastUpdateCheck", DateTime.Now.AddDays(-3).ToString("o"));
-            Assert.True(SinceLastBackup.RegistryHelper.DoWeNeedToDoBackup());
+            Assert.True(SinceLastBackup.RegistryHelper.DoWeNeedToCheckForUpdates());
         }
     }
 }
