@@ -28,8 +28,7 @@ namespace CheckForUpgrade.AppCode
                 _updateResult = await GetUpdateVersionAsync(url, cancellation);
                 if (_updateResult != null && _updateResult.success && _updateResult.updates?.Any() == true)
                 {
-                    var html = BuildUpdateHtml(_updateResult, GetBetaVersion);
-                    return html;
+                    return BuildUpdateHtml(_updateResult, GetBetaVersion);
                 }
                 else
                 {
@@ -50,9 +49,7 @@ namespace CheckForUpgrade.AppCode
                     response.EnsureSuccessStatusCode();
                     string json = await response.Content.ReadAsStringAsync();
                     var serializer = new JavaScriptSerializer();
-                    var result = serializer.Deserialize<UpdateVersionResult>(json);
-
-                    return result;
+                    return serializer.Deserialize<UpdateVersionResult>(json);
                 }
             }
         }
@@ -118,12 +115,10 @@ namespace CheckForUpgrade.AppCode
             sb.AppendLine("</table>");
             sb.AppendLine("</body></html>");
 
-            string retunHTMLString;
             if (!canUpgrade)
-                retunHTMLString = "<html><body style='font-family:Segoe UI;font-size:10pt'><h3>No updates found.</h3><p>You can close this window.</p></body></html>";
+                return "<html><body style='font-family:Segoe UI;font-size:10pt'><h3>No updates found.</h3><p>You can close this window.</p></body></html>";
             else
-                retunHTMLString = sb.ToString();
-            return retunHTMLString;
+                return sb.ToString();
 
         }
         private string Html(string value)

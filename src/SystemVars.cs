@@ -148,13 +148,11 @@ namespace CheckForUpgrade.AppCode
         private string GetFileVersionV(string folder, string filename)
         {
             FileVersionInfo verInfo;
-            string verString;
             string version;
             try
             {
                 verInfo = FileVersionInfo.GetVersionInfo(folder + "\\" + filename);
-                verString = string.Format("{0}.{1}.{2}", verInfo.FileMajorPart, verInfo.FileMinorPart, verInfo.FileBuildPart);
-                version = verString;
+                version = string.Format("{0}.{1}.{2}", verInfo.FileMajorPart, verInfo.FileMinorPart, verInfo.FileBuildPart);
             }
             catch { version = "Not found"; }
             return version;
@@ -167,7 +165,7 @@ namespace CheckForUpgrade.AppCode
                 Directory.CreateDirectory(folder);
                 File.WriteAllText(
                     Path.Combine(folder, "Version.txt"),
-                    version.ToString()
+                    version
                 );
                 return true;
             }
