@@ -38,7 +38,7 @@ namespace CheckForUpgrade.AppCode
             buttonUpgrade.Enabled = false;
             comboBoxBuilds.Items.Clear();
             comboBoxBuilds.Visible = globalVars.IsXmlApi;
-            webBrowser1.DocumentText = await serverVersions.CheckForUpdatesAsync(checkBoxBeta.Checked, globalVars.appID, globalVars.currentVersion);
+            webBrowserReport.DocumentText = await serverVersions.CheckForUpdatesAsync(checkBoxBeta.Checked, globalVars.appID, globalVars.currentVersion);
             if (serverVersions.canUpgrade)
                 labelStatus.Text = "Latest version: " + serverVersions.latestVersionFormated + " (" + serverVersions.countOfVersions + " update(s) available)";
             else
@@ -96,7 +96,7 @@ namespace CheckForUpgrade.AppCode
                     await CheckForUpdates();
                 result += "<br>" + globalVars.finishTxt;
             }
-            webBrowser1.DocumentText = "<html><body style='font-family:Segoe UI;font-size:10pt'><p>" + result + "</p></body></html>";
+            webBrowserReport.DocumentText = "<html><body style='font-family:Segoe UI;font-size:10pt'><p>" + result + "</p></body></html>";
             labelStatus.Text = WebUtility.HtmlDecode(result.Replace("<br>", " "));
         }
     }
